@@ -1,0 +1,290 @@
+using System;
+using Ixleren.App.Utility;
+using System.IO;
+using System.Windows.Forms;
+using System.Configuration;
+
+namespace TELDAREL.Client.Model
+{
+    /// <summary>
+    /// Static holder: each setting is read from the application's configuration file; the nullable
+    /// fields cache values so the file is read once per process.
+    /// </summary>
+    public class TELDARELConfig
+    {
+        private static int? certVersion;
+        private static string certPassword;
+        private static int? cacheDays;
+        private static string cacheDirectory;
+        private static bool? autoStart;
+        private static bool? showWelcome;
+        private static int? uploadTimeout;
+
+        /// <summary>
+        /// SSL证书路径
+        /// </summary>
+        public static string CertFilePath
+        {
+            get
+            {
+                // An absolute path in the setting wins over StartupPath, because Path.Combine
+                // returns the second argument when it is rooted.
+                var pathSetting = ConfigurationHelper.GetSetting("CertFilePath", "Cert/localhost.scanhost.example_ssl.pfx");
+                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
+                return path;
+            }
+        }
+
+        /// <summary>
+        /// SSL证书密码
+        /// </summary>
+        public static string CertPassword
+        {
+            get
+            {
+                // Re-read from configuration on every get, unlike the cached settings below.
+                certPassword = ConfigurationHelper.GetSetting("CertPassword", "<cert-password>");
+                return certPassword;
+            }
+            set
+            {
+                certPassword = value;
+            }
+        }
+
+        /// <summary>
+        /// SSL证书版本
+        /// </summary>
+        public static int CertVersion
+        {
+            get
+            {
+                // Read from configuration only on first access; later edits to the file are not
+                // seen until restart, and a set value is kept in memory only until Save.
+                if (!certVersion.HasValue)
+                {
+                    certVersion = ConfigurationHelper.GetIntSetting("CertVersion", 1);
+                }
+                return certVersion.Value;
+            }
+            set
+            {
+                certVersion = value;
+            }
+        }
+
+        /// <summary>
+        /// WSS通讯端口
+        /// </summary>
+        public static int WebSocketServerPort
+        {
+            get
+            {
+                //扫描服务端口
+                var port = ConfigurationHelper.GetIntSetting("WebSocketServerPort", 38580);
+                return port;
+            }
+        }
+
+        /// <summary>
+        /// WSS的备用端口
+        /// </summary>
+        public static int BackupWebSocketServerPort
+        {
+            get
+            {
+                //扫描服务端口
+                var port = ConfigurationHelper.GetIntSetting("BackupWebSocketServerPort", 38581);
+                return port;
+            }
+        }
+
+        /// <summary>
+        /// WS普通通讯端口
+        /// </summary>
+        public static int WebSocketServerPortWS
+        {
+            get
+            {
+                //扫描服务端口
+                var port = ConfigurationHelper.GetIntSetting("WebSocketServerPortWS", 38582);
+                return port;
+            }
+        }
+
+        /// <summary>
+        /// WS的备用WS通讯端口
+        /// </summary>
+        public static int BackupWebSocketServerPortWS
+        {
+            get
+            {
+                //扫描服务端口
+                var port = ConfigurationHelper.GetIntSetting("BackupWebSocketServerPortWS", 38583);
+                return port;
+            }
+        }
+
+        public static string Version
+        {
+            get
+            {
+                var version = ConfigurationHelper.GetSetting("Version", "2");
+                return version;
+            }
+        }
+
+        /// <summary>
+        /// 缓存文件目录
+        /// </summary>
+        public static string CacheDirectory
+        {
+            get
+            {
+                // A null or empty value triggers a reload, so setting an empty string restores the
+                // configured path. A relative setting such as "Cache" resolves under the
+                // executable folder.
+                if (string.IsNullOrEmpty(cacheDirectory))
+                {
+                    var cachePath = ConfigurationHelper.GetSetting("CacheDirectory", "Cache");
+                    cacheDirectory = System.IO.Path.Combine(Application.StartupPath, cachePath);
+                }
+                return cacheDirectory;
+            }
+            set
+            {
+                cacheDirectory = value;
+            }
+        }
+
+        /// <summary>
+        /// 缓存天数
+        /// </summary>
+        public static int CacheDays
+        {
+            get
+            {
+                if (!cacheDays.HasValue)
+                {
+                    // Defaults to 30 when the key is absent.
+                    cacheDays = ConfigurationHelper.GetIntSetting("CacheDays", 30);
+                }
+                return cacheDays.Value;
+            }
+            set
+            {
+                cacheDays = value;
+            }
+        }
+
+        /// <summary>
+        /// 缓存索引文件路径
+        /// </summary>
+        public static string CacheFilesPath
+        {
+            get
+            {
+                // Resolved against StartupPath on every access, never cached.
+                var pathSetting = ConfigurationHelper.GetSetting("CacheFilesPath", "CacheFiles.json");
+                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
+                return path;
+            }
+        }
+
+        /// <summary>
+        /// 证书信息地址
+        /// </summary>
+        public static string CertInfoUrl
+        {
+            get
+            {
+                var path = ConfigurationHelper.GetSetting("CertInfoUrl", "https://resource.scanhost.example/ssl/localhost/info.jsp");
+                return path;
+            }
+        }
+
+        public static bool AutoStart
+        {
+            get
+            {
+                // Cached after the first read; the default of true applies when the key is absent.
+                if (!autoStart.HasValue)
+                {
+                    autoStart = ConfigurationHelper.GetBoolSetting("AutoStart", true);
+                }
+                return autoStart.Value;
+            }
+            set
+            {
+                autoStart = value;
+            }
+        }
+
+
+        public static bool ShowWelcome
+        {
+            get
+            {
+                // Cached after the first read. Save does not write this value, so changes last
+                // only for the running process.
+                if (!showWelcome.HasValue)
+                {
+                    showWelcome = ConfigurationHelper.GetBoolSetting("ShowWelcome", true);
+                }
+                return showWelcome.Value;
+            }
+            set
+            {
+                showWelcome = value;
+            }
+        }
+
+        /// <summary>
+        /// loading.gif文件路径
+        /// </summary>
+        public static string LoadingGifFilePath
+        {
+            get
+            {
+                var pathSetting = ConfigurationHelper.GetSetting("LoadingGifFilePath", "Images/loading.gif");
+                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
+                return path;
+            }
+        }
+
+        /// <summary>
+        /// 上传之前判断后台程序是否还在运行的超时时间
+        /// </summary>
+        public static int UploadTimeout {
+            get {
+                if (!uploadTimeout.HasValue)
+                {
+                    // Cached after the first read. Save does not write this value.
+                    uploadTimeout = ConfigurationHelper.GetIntSetting("UploadTimeout", 2147483);
+                }
+                return uploadTimeout.Value;
+            }
+            set {
+                uploadTimeout = value;
+            }
+        }
+
+        /// <summary>
+        /// Writes the cached directory, days, certificate version, password and auto-start values
+        /// back to the executable's configuration file. Properties never read or set are written
+        /// from their uninitialised fields.
+        /// </summary>
+        public static void Save()
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+
+            ConfigurationHelper.SetSetting(config, "CacheDirectory", cacheDirectory);
+            // ToString on an empty nullable yields an empty string rather than throwing.
+            ConfigurationHelper.SetSetting(config, "CacheDays", cacheDays.ToString());
+            ConfigurationHelper.SetSetting(config, "CertVersion", certVersion.ToString());
+            ConfigurationHelper.SetSetting(config, "CertPassword", certPassword);
+            ConfigurationHelper.SetSetting(config, "AutoStart", autoStart.ToString());
+            config.Save();
+        }
+    }
+}

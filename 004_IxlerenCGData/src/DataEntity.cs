@@ -1,0 +1,10 @@
+namespace Ixleren.CG.Data
+{
+    public class DataEntity
+    {
+        public virtual string ToJson()
+        {
+            return "null";
+        }
+    }
+}
