@@ -107,6 +107,22 @@ namespace Ixleren.CG.Data
         }
 
         /// <summary>
+        /// 读取SQLite数据库的连接字符串，相对路径以程序目录为准
+        /// </summary>
+        /// <param name="databaseName">数据库文件</param>
+        /// <param name="password">数据库密码，为空时不加密</param>
+        /// <returns></returns>
+        public static string GetConnectionString(string databaseName, string password)
+        {
+            string dataSource = Path.Combine(Application.StartupPath, databaseName);
+            if (string.IsNullOrEmpty(password))
+            {
+                return string.Format("Data Source={0};Version=3;", dataSource);
+            }
+            return string.Format("Data Source={0};Version=3;Password={1};", dataSource, password);
+        }
+
+        /// <summary>
         /// 取得数据库连接超时时间。
         /// </summary>
         /// <returns></returns>
@@ -236,6 +252,16 @@ namespace Ixleren.CG.Data
         public static DataTable ExecuteDataTable(string commandText)
         {
             return ExecuteDataTable(ConnectionString, commandText);
+        }
+
+        /// <summary>
+        /// 使用默认连接字符串获取表的全部记录。
+        /// </summary>
+        /// <param name="tableName">表名</param>
+        /// <returns></returns>
+        public static DataTable GetDataTable(string tableName)
+        {
+            return ExecuteDataTable(string.Format("select * from [{0}]", tableName));
         }
 
         /// <summary>

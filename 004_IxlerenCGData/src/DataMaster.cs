@@ -22,7 +22,7 @@ namespace Ixleren.CG.Data
                     _connectionString = CGConfigurationHelper.GetSetting("ConnectionString");
                     if (string.IsNullOrEmpty(_connectionString))
                     {
-                        _connectionString = SQLiteHelper.GetConnectionString(DatabaseName, DatabasePassword);
+                        _connectionString = CGDBHelper.GetConnectionString(DatabaseName, DatabasePassword);
                     }
                 }
                 return _connectionString;

@@ -849,7 +849,7 @@ namespace Ixleren.CG.Data
             //父节点值
             string sbParentValue = string.Format("'{0}'", (parentValue ?? "").Replace("'", "''"));
             //获取全部记录
-            DataTable dtAll = SQLiteHelper.GetDataTable(tableName);
+            DataTable dtAll = CGDBHelper.GetDataTable(tableName);
             //获取子类树
             string childParentValues = GetChildParentValuesConditionString(dtAll, keyFieldName, parentKeyFieldName, parentValue);
             if (!string.IsNullOrEmpty(childParentValues))
