@@ -145,7 +145,7 @@ namespace TELDAREL.Client.Model
                         Tracer.WriteLine($"本地文件已删除，文件名：{newNDFile.Name}");
                         return false;
                     }
-                    string md5 = FileHelper.GetMD5HashFromFile(item.AbsoluteCacheFilePath);
+                    string md5 = FileHelper.GetMD5HashFromFile(item.AbsoluteCacheFilePath).ToLower();
                     if (md5 != newNDFile.MD5)
                     {
                         Tracer.WriteLine($"本地文件已修改，文件名：{newNDFile.Name}，MD5：{newNDFile.MD5}");
