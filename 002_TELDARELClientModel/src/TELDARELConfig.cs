@@ -42,8 +42,12 @@ namespace TELDAREL.Client.Model
         {
             get
             {
-                // Re-read from configuration on every get, unlike the cached settings below.
-                certPassword = ConfigurationHelper.GetSetting("CertPassword", "<cert-password>");
+                // Read from configuration only on first access, so a password set by CertManager
+                // is the one that the wss server uses.
+                if (certPassword == null)
+                {
+                    certPassword = ConfigurationHelper.GetSetting("CertPassword", "<cert-password>");
+                }
                 return certPassword;
             }
             set
@@ -270,20 +274,18 @@ namespace TELDAREL.Client.Model
         }
 
         /// <summary>
-        /// Writes the cached directory, days, certificate version, password and auto-start values
-        /// back to the executable's configuration file. Properties never read or set are written
-        /// from their uninitialised fields.
+        /// Writes the directory, days, certificate version, password and auto-start values back to
+        /// the executable's configuration file; values never read or set are written as configured.
         /// </summary>
         public static void Save()
         {
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 
-            ConfigurationHelper.SetSetting(config, "CacheDirectory", cacheDirectory);
-            // ToString on an empty nullable yields an empty string rather than throwing.
-            ConfigurationHelper.SetSetting(config, "CacheDays", cacheDays.ToString());
-            ConfigurationHelper.SetSetting(config, "CertVersion", certVersion.ToString());
-            ConfigurationHelper.SetSetting(config, "CertPassword", certPassword);
-            ConfigurationHelper.SetSetting(config, "AutoStart", autoStart.ToString());
+            ConfigurationHelper.SetSetting(config, "CacheDirectory", CacheDirectory);
+            ConfigurationHelper.SetSetting(config, "CacheDays", CacheDays.ToString());
+            ConfigurationHelper.SetSetting(config, "CertVersion", CertVersion.ToString());
+            ConfigurationHelper.SetSetting(config, "CertPassword", CertPassword);
+            ConfigurationHelper.SetSetting(config, "AutoStart", AutoStart.ToString());
             config.Save();
         }
     }
