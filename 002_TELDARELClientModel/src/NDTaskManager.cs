@@ -51,6 +51,7 @@ namespace TELDAREL.Client.Model
             }
 
             bool isFileCached = NDFileManager.Instance.IsFileCached(newNDTask.File);
+            this.NDTasks.Add(newNDTask);
             if (isFileCached)
             {
                 NDTaskManager.Instance.BeginOpenFile(newNDTask);
@@ -58,7 +59,6 @@ namespace TELDAREL.Client.Model
             }
             else
             {
-                this.NDTasks.Add(newNDTask);
                 StartDownload(newNDTask);
                 this.OnNDTaskAdded(newNDTask);
             }
@@ -180,11 +180,12 @@ namespace TELDAREL.Client.Model
 
         public NDTask GetNDTaskByFileNo(string fileNo)
         {
-            foreach (NDTask theNDTask in this.NDTasks)
+            // 最近的任务
+            for (int i = this.NDTasks.Count - 1; i >= 0; i--)
             {
-                if (theNDTask.File.No == fileNo)
+                if (this.NDTasks[i].File.No == fileNo)
                 {
-                    return theNDTask;
+                    return this.NDTasks[i];
                 }
             }
             return null;
