@@ -26,6 +26,7 @@ namespace TELDAREL.Client.Model
         }
 
         WebSocketServer server = null;
+        private List<WebSocketServer> servers = new List<WebSocketServer>();
         private List<IWebSocketConnection> lstSockets = null;
 
         public void Start()
@@ -55,6 +56,7 @@ namespace TELDAREL.Client.Model
         {
             lstSockets = new List<IWebSocketConnection>();
             server = new WebSocketServer((useWss ? "wss://" : "ws://") + "0.0.0.0:" + webSocketServerPort);
+            servers.Add(server);
             if (useWss)
             {
                 server.Certificate = new X509Certificate2(TELDARELConfig.CertFilePath, TELDARELConfig.CertPassword, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
@@ -132,8 +134,8 @@ namespace TELDAREL.Client.Model
 
         public void Stop()
         {
-            if (server != null)
-                server.Dispose();
+            foreach (var theServer in servers)
+                theServer.Dispose();
         }
     }
 }
