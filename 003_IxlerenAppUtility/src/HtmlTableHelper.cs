@@ -34,8 +34,25 @@ namespace Ixleren.App.Utility
             if (theHtmlTableCell == null) { return; }
             theHtmlTableCell.Style.Add(key, value);
         }
+        /// <summary>
+        /// The cell at the start takes the spans; the cells that it now covers are removed from
+        /// their rows, from the end so that the indexes still to visit stay valid.
+        /// </summary>
         public static void MergeCell(HtmlTable theHtmlTable, int startRowIndex, int startColumnIndex, int rowSpan, int columnSpan)
         {
+            HtmlTableCell theHtmlTableCell = theHtmlTable.Rows[startRowIndex].Cells[startColumnIndex];
+            theHtmlTableCell.RowSpan = rowSpan;
+            theHtmlTableCell.ColSpan = columnSpan;
+            for (int i = startRowIndex + rowSpan - 1; i >= startRowIndex; i--)
+            {
+                for (int j = startColumnIndex + columnSpan - 1; j >= startColumnIndex; j--)
+                {
+                    if (i != startRowIndex || j != startColumnIndex)
+                    {
+                        theHtmlTable.Rows[i].Cells.RemoveAt(j);
+                    }
+                }
+            }
         }
 
         /// <summary>
