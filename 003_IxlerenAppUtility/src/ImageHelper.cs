@@ -477,9 +477,9 @@ namespace Ixleren.App.Utility
         public static Bitmap ReverseHorizontal(Bitmap image)
         {
             Bitmap newImage = new Bitmap(image.Width, image.Height);
-            // Each step swaps a column pair; for an odd width the middle column is never written
-            // and stays transparent in the new bitmap.
-            for (int i = 0; i < image.Width / 2; i++)
+            // Each step swaps a column pair; for an odd width the middle column is copied onto
+            // itself.
+            for (int i = 0; i < (image.Width + 1) / 2; i++)
             {
                 for (int j = 0; j < image.Height; j++)
                 {
@@ -502,8 +502,8 @@ namespace Ixleren.App.Utility
             Bitmap newImage = new Bitmap(image.Width, image.Height);
             for (int i = 0; i < image.Width; i++)
             {
-                // For an odd height the middle row is never copied and stays transparent.
-                for (int j = 0; j < image.Height / 2; j++)
+                // For an odd height the middle row is copied onto itself.
+                for (int j = 0; j < (image.Height + 1) / 2; j++)
                 {
                     Color color = image.GetPixel(i, j);
 
