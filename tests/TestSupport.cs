@@ -1,8 +1,8 @@
 using System;
-using System.Collections.Specialized;
-using System.Configuration;
+using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 // The parts keep singletons and read one configuration, so the tests run one at a time.
@@ -10,28 +10,32 @@ using Xunit;
 
 static class TestSupport
 {
-    /// <summary>
-    /// Sets (or, with null, removes) a setting of the running configuration in memory; Mono's
-    /// RefreshSection does not reload a saved file.
-    /// </summary>
-    public static void SetAppSetting(string key, string value)
-    {
-        NameValueCollection settings = ConfigurationManager.AppSettings;
-        typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false, null);
-        if (value == null)
-        {
-            settings.Remove(key);
-        }
-        else
-        {
-            settings.Set(key, value);
-        }
-    }
-
     public static string NewDirectory()
     {
         string directory = Path.Combine(Path.GetTempPath(), "proofs-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(directory);
         return directory;
+    }
+
+    /// <summary>
+    /// Runs action in an application domain whose appSettings are the given ones, and returns
+    /// what it left with AppDomain.CurrentDomain.SetData("result", ...).
+    /// </summary>
+    public static object InDomain(Dictionary<string, string> settings, CrossAppDomainDelegate action)
+    {
+        string config = Path.Combine(NewDirectory(), "domain.config");
+        new XElement("configuration", new XElement("appSettings",
+            settings.Select(s => new XElement("add", new XAttribute("key", s.Key), new XAttribute("value", s.Value))))).Save(config);
+        AppDomain domain = AppDomain.CreateDomain("settings", null,
+            new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+        try
+        {
+            domain.DoCallBack(action);
+            return domain.GetData("result");
+        }
+        finally
+        {
+            AppDomain.Unload(domain);
+        }
     }
 }
