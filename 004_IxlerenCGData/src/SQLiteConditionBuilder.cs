@@ -215,7 +215,7 @@ namespace Ixleren.CG.Data
             //结束时间
             if (endDate != null)
             {
-                DateTime maxYearTime = new DateTime(endDate.Value.Year, endDate.Value.Month, 1, 0, 0, 0);
+                DateTime maxYearTime = new DateTime(endDate.Value.Year, 1, 1, 0, 0, 0);
                 condition = string.Format("{0} <'{1}' ", timeFieldName, maxYearTime.AddYears(1).ToString("yyyy-MM-dd HH:mm:ss"));
                 this.Add(condition);
             }
