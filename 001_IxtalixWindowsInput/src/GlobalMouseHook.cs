@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Runtime.InteropServices;
 
 namespace Ixtalix.Windows.Hooks
 {
@@ -15,19 +13,14 @@ namespace Ixtalix.Windows.Hooks
     }
 
     /// <summary>
-    /// Windows' low-level mouse hook (WH_MOUSE_LL) for the whole desktop.
+    /// Windows' low-level mouse hook (WH_MOUSE_LL).
     /// </summary>
-    public class GlobalMouseHook
+    public class GlobalMouseHook : GlobalHook
     {
         private const int WH_MOUSE_LL = 14;
         private const int WM_LBUTTONDOWN = 0x201;
         private const int WM_RBUTTONDOWN = 0x204;
         private const int WM_MBUTTONDOWN = 0x207;
-
-        private IntPtr hookHandle = IntPtr.Zero;
-
-        //Kept in a field so that the delegate handed to Windows is not collected
-        private readonly NativeMethods.HookProc hookProc;
 
         public event HookMouseEventHandler LeftButtonDown;
 
@@ -35,61 +28,22 @@ namespace Ixtalix.Windows.Hooks
 
         public event HookMouseEventHandler MiddleButtonDown;
 
-        public GlobalMouseHook()
+        public GlobalMouseHook() : base(WH_MOUSE_LL)
         {
-            hookProc = new NativeMethods.HookProc(HookCallback);
         }
 
-        public void Hook()
+        protected override bool OnMessage(int message, IntPtr lParam)
         {
-            if (hookHandle == IntPtr.Zero)
+            HookMouseEventHandler handler = message == WM_LBUTTONDOWN ? LeftButtonDown
+                : message == WM_RBUTTONDOWN ? RightButtonDown
+                : message == WM_MBUTTONDOWN ? MiddleButtonDown : null;
+            if (handler == null)
             {
-                hookHandle = NativeMethods.SetWindowsHookEx(WH_MOUSE_LL, hookProc, Marshal.GetHINSTANCE(typeof(GlobalMouseHook).Module), 0);
-                if (hookHandle == IntPtr.Zero)
-                {
-                    throw new Win32Exception(Marshal.GetLastWin32Error());
-                }
+                return false;
             }
-        }
-
-        public void Unhook()
-        {
-            if (hookHandle != IntPtr.Zero)
-            {
-                NativeMethods.UnhookWindowsHookEx(hookHandle);
-                hookHandle = IntPtr.Zero;
-            }
-        }
-
-        private IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
-        {
-            if (nCode >= 0)
-            {
-                HookMouseEventHandler handler = null;
-                switch (wParam.ToInt32())
-                {
-                    case WM_LBUTTONDOWN:
-                        handler = LeftButtonDown;
-                        break;
-                    case WM_RBUTTONDOWN:
-                        handler = RightButtonDown;
-                        break;
-                    case WM_MBUTTONDOWN:
-                        handler = MiddleButtonDown;
-                        break;
-                }
-
-                if (handler != null)
-                {
-                    HookMouseEventArgs e = new HookMouseEventArgs();
-                    handler(this, e);
-                    if (e.Handled)
-                    {
-                        return (IntPtr)1;
-                    }
-                }
-            }
-            return NativeMethods.CallNextHookEx(hookHandle, nCode, wParam, lParam);
+            HookMouseEventArgs e = new HookMouseEventArgs();
+            handler(this, e);
+            return e.Handled;
         }
     }
 }
