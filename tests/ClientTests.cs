@@ -337,4 +337,23 @@ public class ClientTests : IDisposable
             NDFileManager.Instance.Stop();
         }
     }
+
+    [Fact]
+    public void WebSocketManagerStopClosesBothServers()
+    {
+        HttpHelper.DownloadFile("http://127.0.0.1:" + ServerPort + "/ssl/localhost/IIS.pfx", TELDARELConfig.CertFilePath);
+        TELDARELConfig.CertPassword = server.CertPassword;
+        WebSocketManager.Instance.Start();
+        using (new PageClient("wss://127.0.0.1:38684/"))
+        using (new PageClient("ws://127.0.0.1:38686/"))
+        {
+        }
+        WebSocketManager.Instance.Stop();
+        foreach (int port in new[] { 38684, 38686 })
+        {
+            var listener = new TcpListener(IPAddress.Any, port);
+            listener.Start();
+            listener.Stop();
+        }
+    }
 }
