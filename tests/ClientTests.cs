@@ -48,7 +48,8 @@ public class ClientTests : IDisposable
         {
             File.Copy(file, Path.Combine(clientDirectory, Path.GetFileName(file)));
         }
-        XDocument config = XDocument.Load(ConfigPath);
+        // The client's shipped settings, not the copy that a run of the built client may have saved.
+        XDocument config = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TELDAREL.Client.App.config"));
         var settings = new Dictionary<string, string>
         {
             { "CertInfoUrl", "http://127.0.0.1:" + ServerPort + "/ssl/localhost/info.jsp" },

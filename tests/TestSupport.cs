@@ -30,12 +30,34 @@ static class TestSupport
             new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
         try
         {
-            domain.DoCallBack(action);
+            domain.SetData("action", action);
+            domain.DoCallBack(RunAction);
+            string error = (string)domain.GetData("error");
+            if (error != null)
+            {
+                throw new Exception(error);
+            }
             return domain.GetData("result");
         }
         finally
         {
             AppDomain.Unload(domain);
+        }
+    }
+
+    /// <summary>
+    /// Runs the action handed to this domain and keeps what it throws as text, since assertion
+    /// failures do not cross domains.
+    /// </summary>
+    static void RunAction()
+    {
+        try
+        {
+            ((CrossAppDomainDelegate)AppDomain.CurrentDomain.GetData("action"))();
+        }
+        catch (Exception e)
+        {
+            AppDomain.CurrentDomain.SetData("error", e.ToString());
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,10 @@ using Ixleren.App.Utility;
 using Xunit;
 
 /// <summary>
-/// The WebForms helpers of Ixleren.App.Utility on controls and requests built here.
+/// The WebForms helpers of Ixleren.App.Utility on controls and requests built here. Under Mono,
+/// binding a GridView, styling an HtmlTable or making a cookie makes the web configuration the
+/// domain's configuration for good, hiding the appSettings that other tests read: those tests
+/// run in a domain of their own.
 /// </summary>
 public class WebFormsTests
 {
@@ -65,6 +69,11 @@ public class WebFormsTests
 
     [Fact]
     public void GridViewFooterGetsSumsAndPercent()
+    {
+        TestSupport.InDomain(new Dictionary<string, string>(), FooterSumsAndPercent);
+    }
+
+    static void FooterSumsAndPercent()
     {
         var table = new DataTable();
         table.Columns.Add("Count", typeof(int));
@@ -128,6 +137,11 @@ public class WebFormsTests
     [Fact]
     public void HtmlTableRowsCellsStylesAndMergedCells()
     {
+        TestSupport.InDomain(new Dictionary<string, string>(), HtmlTableRowsCellsStyles);
+    }
+
+    static void HtmlTableRowsCellsStyles()
+    {
         var table = new HtmlTable();
         for (int i = 0; i < 3; i++)
         {
@@ -174,26 +188,24 @@ public class WebFormsTests
     [Fact]
     public void CookiesAndTheMobileCheckUseTheCurrentRequest()
     {
-        // Under Mono a new cookie reads the web configuration of the application that this domain plays.
+        TestSupport.InDomain(new Dictionary<string, string>(), CookiesAndMobileCheck);
+    }
+
+    static void CookiesAndMobileCheck()
+    {
+        // A new cookie reads the web configuration of the application that the domain plays.
         AppDomain.CurrentDomain.SetData(".appVPath", "/");
         HttpContext.Current = new HttpContext(new Request("Mozilla/5.0 (iPhone) Mobile Safari", "session=1"));
-        try
-        {
-            Assert.True(HttpRequestHelper.IsWap());
-            HttpCookieHelper.Add("theme", "dark");
-            HttpCookieHelper.Remove("session");
-            HttpCookieHelper.Remove("absent");
-            HttpCookieCollection cookies = HttpContext.Current.Response.Cookies;
-            Assert.Equal(new[] { "theme", "session" }, cookies.AllKeys);
-            Assert.Equal(DateTime.MaxValue, cookies["theme"].Expires);
-            Assert.True(cookies["session"].Expires <= DateTime.Now);
+        Assert.True(HttpRequestHelper.IsWap());
+        HttpCookieHelper.Add("theme", "dark");
+        HttpCookieHelper.Remove("session");
+        HttpCookieHelper.Remove("absent");
+        HttpCookieCollection cookies = HttpContext.Current.Response.Cookies;
+        Assert.Equal(new[] { "theme", "session" }, cookies.AllKeys);
+        Assert.Equal(DateTime.MaxValue, cookies["theme"].Expires);
+        Assert.True(cookies["session"].Expires <= DateTime.Now);
 
-            HttpContext.Current = new HttpContext(new Request("Mozilla/5.0 (X11; Linux x86_64) Firefox/128.0", null));
-            Assert.False(HttpRequestHelper.IsWap());
-        }
-        finally
-        {
-            HttpContext.Current = null;
-        }
+        HttpContext.Current = new HttpContext(new Request("Mozilla/5.0 (X11; Linux x86_64) Firefox/128.0", null));
+        Assert.False(HttpRequestHelper.IsWap());
     }
 }
