@@ -90,6 +90,7 @@ namespace WebServer
         private void Answer(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath;
+            string document = path.StartsWith("/files/") ? DocumentPath(path.Substring("/files/".Length)) : null;
             Console.WriteLine(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery);
             try
             {
@@ -106,9 +107,9 @@ namespace WebServer
                 {
                     Reply(context, 200, CertPassword);
                 }
-                else if (path.StartsWith("/files/") && File.Exists(DocumentPath(path.Substring("/files/".Length))))
+                else if (document != null && File.Exists(document))
                 {
-                    Reply(context, 200, File.ReadAllBytes(DocumentPath(path.Substring("/files/".Length))));
+                    Reply(context, 200, File.ReadAllBytes(document));
                 }
                 else if (path == "/upload" && context.Request.HttpMethod == "POST")
                 {
@@ -147,8 +148,9 @@ namespace WebServer
             }
             // multipart/form-data: the part's headers end at the first empty line, its content at the closing boundary
             string boundary = "--" + context.Request.ContentType.Split(new[] { "boundary=" }, StringSplitOptions.None)[1].Trim('"');
-            string headers = Encoding.UTF8.GetString(body, 0, IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), 0));
-            int start = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), 0) + 4;
+            int headersEnd = IndexOf(body, Encoding.ASCII.GetBytes("\r\n\r\n"), 0);
+            string headers = Encoding.UTF8.GetString(body, 0, headersEnd);
+            int start = headersEnd + 4;
             int end = IndexOf(body, Encoding.ASCII.GetBytes("\r\n" + boundary), start);
             string fileName = headers.Split(new[] { "filename=\"" }, StringSplitOptions.None)[1].Split('"')[0];
             File.WriteAllBytes(DocumentPath(fileName), body.Skip(start).Take(end - start).ToArray());
