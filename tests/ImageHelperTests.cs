@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Ixleren.App.Utility;
@@ -66,6 +67,10 @@ public class ImageHelperTests
 
         ImageHelper.GreateMiniImage(File(Picture(400, 800), "tall.png"), Target("mini.png"), 200, 100);
         Assert.Equal(new Size(50, 100), SizeOf(Target("mini.png")));
+        ImageHelper.GreateMiniImage(File(Picture(400, 800), "tall.png"), Target("mini.png"), 100, 300);
+        Assert.Equal(new Size(100, 200), SizeOf(Target("mini.png")));
+        ImageHelper.GreateMiniImage(File(Picture(800, 400), "wide.png"), Target("mini.png"), 300, 200);
+        Assert.Equal(new Size(300, 150), SizeOf(Target("mini.png")));
         ImageHelper.CreateSquareMiniImage(source, Target("squaremini.png"), 60);
         Assert.Equal(new Size(60, 60), SizeOf(Target("squaremini.png")));
         ImageHelper.CutSquareMiniImage(source, Target("cutmini.png"), 50);
@@ -78,6 +83,11 @@ public class ImageHelperTests
             Assert.Equal(new Size(20, 10), SizeOf(window));
             Assert.Equal(Blue, Pixel(window, 2, 5));
             Assert.Equal(Red, Pixel(window, 7, 5));
+        }
+        ImageHelper.CropImage(File(Picture(300, 200), "source.jpg"), Target("crop.jpg"), 45, 0, 20, 10);
+        using (Image crop = Image.FromFile(Target("crop.jpg")))
+        {
+            Assert.Equal(ImageFormat.Jpeg, crop.RawFormat);
         }
 
         ImageHelper.MergeImage(new List<string> { source, Target("cut.png") }, Target("merged.png"));
@@ -123,7 +133,7 @@ public class ImageHelperTests
         Assert.Equal(Blue, edged.GetPixel(4, 4).ToArgb());
         Assert.Equal(0, edged.GetPixel(0, 0).A);
 
-        Bitmap cleared = ImageHelper.ClearBackground(shape, Color.FromArgb(0, 0, 255));
+        Bitmap cleared = ImageHelper.ClearBackground(shape, Color.Blue);
         Assert.Equal(0, cleared.GetPixel(4, 4).A);
 
         Image side = ImageHelper.MergeImage(new List<Image> { Picture(300, 200), new Bitmap(20, 250) }, false);

@@ -271,9 +271,7 @@ namespace Ixleren.App.Utility
             }
             else if (srcImage.Width <= srcImage.Height && targetImageWidth <= targetImageHeight)
             {
-                // These comparisons use integer division, so fractional parts are dropped before
-                // comparing, and a target side larger than the source side gives 0.
-                if (srcImage.Height / targetImageHeight < srcImage.Width / targetImageWidth)
+                if (Convert.ToDouble(srcImage.Height) / targetImageHeight > Convert.ToDouble(srcImage.Width) / targetImageWidth)
                 {
                     ratio = Convert.ToDouble(srcImage.Height) / Convert.ToDouble(targetImageHeight);
                 }
@@ -284,7 +282,7 @@ namespace Ixleren.App.Utility
             }
             else
             {
-                if (srcImage.Height / targetImageHeight < srcImage.Width / targetImageWidth)
+                if (Convert.ToDouble(srcImage.Height) / targetImageHeight < Convert.ToDouble(srcImage.Width) / targetImageWidth)
                 {
                     ratio = Convert.ToDouble(srcImage.Width) / Convert.ToDouble(targetImageWidth);
                 }
@@ -779,10 +777,7 @@ namespace Ixleren.App.Utility
                 for (int j = 0; j < newImage.Height; j++)
                 {
                     Color color = newImage.GetPixel(i, j);
-                    // Color equality compares ARGB and also whether the colour is named, so a
-                    // known colour such as Color.White does not match a pixel read with GetPixel;
-                    // pass Color.FromArgb values.
-                    if (color == bgColor)
+                    if (color.ToArgb() == bgColor.ToArgb())
                     {
                         newImage.SetPixel(i, j, Color.Transparent);
                     }
@@ -859,8 +854,7 @@ namespace Ixleren.App.Utility
             var sourceExt = Path.GetExtension(sourceImageFilePath)
               .TrimStart('.');
             var imgFormat = GetImageFormat(sourceExt);
-            // Always saves as PNG whatever the source extension.
-            targetImage.Save(targetImageFilePath, ImageFormat.Png);
+            targetImage.Save(targetImageFilePath, imgFormat);
             srcImage.Dispose();
             targetImage.Dispose();
         }
