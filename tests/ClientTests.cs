@@ -207,7 +207,7 @@ public class ClientTests : IDisposable
             Assert.Equal("success", (string)answer["code"]);
             Assert.Equal("report.sh", (string)answer["file_name"]);
             Event(page, "NDTaskAdded");
-            Event(page, "NDTaskDownloadFinished");
+            Assert.Equal(100, (float)Event(page, "NDTaskDownloadFinished")["process"]);
             // Under Mono the downloaded document has no execute bit, so the editor cannot start it.
             Assert.Equal("Access denied", (string)Event(page, "NDTaskError")["error_message"]);
             string cached = Assert.Single(CacheFiles());
@@ -261,6 +261,31 @@ public class ClientTests : IDisposable
             Assert.True(Received("NDTaskAdded", mark));
             Assert.False(File.Exists(cached));
             Assert.Equal(md5, MD5(Assert.Single(CacheFiles())));
+        }
+        StopClient();
+    }
+
+    [Fact]
+    public void ACachedNewerVersionOpensItsOwnCopy()
+    {
+        string document = Path.Combine(documents, "report.sh");
+        using (PageClient page = StartClient())
+        {
+            Response(page, OpenFile("read", MD5(document)));
+            Event(page, "NDTaskError");
+            Thread.Sleep(1000);
+            File.AppendAllText(document, "# version 2\n");
+            string md5 = MD5(document);
+            Response(page, OpenFile("read", md5));
+            Event(page, "NDTaskError");
+            Func<string[]> readOnlyCopies = () => Directory.GetFiles(Path.Combine(clientDirectory, "Cache"), "report（只读）.sh", SearchOption.AllDirectories);
+            Array.ForEach(readOnlyCopies(), File.Delete);
+
+            int mark = received.Count;
+            Response(page, OpenFile("read", md5));
+            Event(page, "NDTaskError");
+            Assert.False(Received("NDTaskAdded", mark));
+            Assert.Equal(md5, MD5(Assert.Single(readOnlyCopies())));
         }
         StopClient();
     }

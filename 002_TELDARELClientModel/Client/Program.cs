@@ -53,6 +53,7 @@ namespace TELDAREL.Client
             message.Add("status", theNDTask.Status.ToString());
             message.Add("file_version", theNDTask.File.Version);
             message.Add("error_message", theNDTask.ErrorMessage);
+            message.Add("process", theNDTask.Process);
             WebSocketManager.Instance.SendMessage(message.ToString(Newtonsoft.Json.Formatting.None));
         }
     }

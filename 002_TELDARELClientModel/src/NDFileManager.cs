@@ -154,6 +154,7 @@ namespace TELDAREL.Client.Model
                         return false;
                     }
                     Tracer.WriteLine($"本地文件MD5相同，文件名：{newNDFile.Name}，MD5：{newNDFile.MD5}");
+                    newNDFile.CacheFilePath = item.CacheFilePath;
                     return true;
                 }
             }
