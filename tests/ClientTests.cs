@@ -250,6 +250,7 @@ public class ClientTests : IDisposable
         using (PageClient page = StartClient())
         {
             Response(page, OpenFile("read", md5));
+            Event(page, "NDTaskAdded");
             Event(page, "NDTaskError");
             string cached = Assert.Single(CacheFiles());
             File.AppendAllText(cached, "changed here");
@@ -271,13 +272,18 @@ public class ClientTests : IDisposable
         string document = Path.Combine(documents, "report.sh");
         using (PageClient page = StartClient())
         {
-            Response(page, OpenFile("read", MD5(document)));
-            Event(page, "NDTaskError");
+            // The editor's error may reach the page before the cache entry is added, which is before
+            // NDTaskDownloadFinished; NDTaskAdded may come last.
+            Action download = () =>
+            {
+                Response(page, OpenFile("read", MD5(document)));
+                Array.ForEach(new[] { "NDTaskAdded", "NDTaskDownloadFinished", "NDTaskError" }, name => Event(page, name));
+            };
+            download();
             Thread.Sleep(1000);
             File.AppendAllText(document, "# version 2\n");
+            download();
             string md5 = MD5(document);
-            Response(page, OpenFile("read", md5));
-            Event(page, "NDTaskError");
             Func<string[]> readOnlyCopies = () => Directory.GetFiles(Path.Combine(clientDirectory, "Cache"), "report（只读）.sh", SearchOption.AllDirectories);
             Array.ForEach(readOnlyCopies(), File.Delete);
 
