@@ -133,7 +133,8 @@ public class UtilityTests
         Assert.Equal(2, DateTimeHelper.GetWeekIndex(wednesday, false));
         Assert.Equal("三", DateTimeHelper.GetWeekIndexName(wednesday, false));
         Assert.Equal("一", DateTimeHelper.GetWeekIndexName(new DateTime(2026, 12, 2), false));
-        Assert.Equal("周计算错误！", Assert.Throws<Exception>(() => DateTimeHelper.GetWeekIndexName(new DateTime(2026, 12, 2))).Message);
+        // Before the first Monday, the default counts the last week of November (Mondays 2 to 30).
+        Assert.Equal("五", DateTimeHelper.GetWeekIndexName(new DateTime(2026, 12, 2)));
     }
 
     [Fact]
@@ -166,13 +167,17 @@ public class UtilityTests
     {
         string file = Path.Combine(directory, "abc.txt");
         File.WriteAllText(file, "abc");
-        Assert.Equal("900150983CD24FB0D6963F7D28E17F72", FileHelper.GetMD5HashFromFile(file));
+        // Another reader holds the file open.
+        using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+        {
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", FileHelper.GetMD5HashFromFile(file));
+        }
         Assert.False(FileHelper.IsOccupied(file));
         using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
         {
             Assert.True(FileHelper.IsOccupied(file));
         }
-        Assert.True(FileHelper.IsOccupied(Path.Combine(directory, "missing.txt")));
+        Assert.False(FileHelper.IsOccupied(Path.Combine(directory, "missing.txt")));
     }
 
     [Fact]
@@ -229,6 +234,8 @@ public class UtilityTests
         RegistryHelper.WriteValue(key + @"\child", "name", "value");
         Assert.Equal("value", RegistryHelper.GetValue(key + @"\child", "name"));
         Assert.Null(RegistryHelper.GetValue(key + @"\child", "other"));
+        Assert.Null(RegistryHelper.GetValue(key + @"\missing", "name"));
+        Assert.False(RegistryHelper.ExistsValue(key + @"\missing", "name"));
         Assert.True(RegistryHelper.ExistsValue(key + @"\child", "name"));
         RegistryHelper.DeleteValue(key + @"\child", "name");
         RegistryHelper.DeleteValue(key + @"\child", "name");

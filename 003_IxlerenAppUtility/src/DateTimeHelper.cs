@@ -246,6 +246,8 @@ namespace Ixleren.App.Utility
                 weekInfo.Index = 0;
                 weekInfo.StartDate = dtStart;
                 weekInfo.EndDate = DateTimeHelper.GetLastDayOfWeek(dtStart);
+                if (weekInfo.EndDate > dtEnd)
+                    weekInfo.EndDate = dtEnd;
                 weekInfos.Add(weekInfo);
                 dtStart = weekInfo.EndDate.AddDays(1);
                 index++;
@@ -298,6 +300,9 @@ namespace Ixleren.App.Utility
                 if (dtFocus.DayOfWeek == DayOfWeek.Monday)
                     weekIndex++;
             }
+            //忽略的起始不完整周属于上月的最后一周
+            if (weekIndex < 0 && fullWeek)
+                return GetWeekIndex(dtStart.AddDays(-1), fullWeek);
 
             if (!fullWeek)
             {

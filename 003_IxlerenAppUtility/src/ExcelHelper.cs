@@ -103,13 +103,12 @@ namespace Ixleren.App.Utility
             //构造连接字符串
             string connString = "Provider=Microsoft.{0}.OLEDB.{1};Data Source={2};Extended Properties=\"Excel {3};HDR=YES\"";
             FileInfo theFileInfo = new FileInfo(filePath);
-            // The comparison is case-sensitive, so ".XLS" falls through to the empty result.
-            if (theFileInfo.Extension.Equals(".xls"))
+            if (theFileInfo.Extension.Equals(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 // Legacy .xls uses Jet 4.0 with the Excel 8.0 format.
                 return string.Format(connString, "Jet", "4.0", filePath, "8.0");
             }
-            else if (theFileInfo.Extension.Equals(".xlsx"))
+            else if (theFileInfo.Extension.Equals(".xlsx", StringComparison.OrdinalIgnoreCase))
             {
                 // .xlsx needs the ACE 12.0 provider to be installed.
                 return string.Format(connString, "Ace", "12.0", filePath, "12.0");
@@ -234,8 +233,8 @@ namespace Ixleren.App.Utility
 
                 //添加列表
                 string excelDataType = GetExcelDataType(dcColumn.DataType);
-                // Column names are written without brackets.
-                sb.AppendFormat("{0} {1}", dcColumn.ColumnName, excelDataType);
+                // Column names are bracketed, so names with spaces or reserved words are kept.
+                sb.AppendFormat("[{0}] {1}", dcColumn.ColumnName, excelDataType);
             }
             sb.Append(")");
 
@@ -301,7 +300,7 @@ namespace Ixleren.App.Utility
                 isFirstColumn = false;
 
                 //添加列表
-                sb.Append(dcColumn.Caption);
+                sb.AppendFormat("[{0}]", dcColumn.ColumnName);
             }
             sb.Append(") VALUES(");
             isFirstColumn = true;

@@ -13,7 +13,7 @@ namespace Ixleren.App.Utility
     {
         public static string GetMD5HashFromFile(string fileName)
         {
-            using (FileStream file = new FileStream(fileName, FileMode.Open))
+            using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
                 try
                 {
@@ -49,7 +49,8 @@ namespace Ixleren.App.Utility
             }
             catch
             {
-                return true;
+                // 文件不存在时不算占用
+                return File.Exists(filePath);
             }
             finally
             {

@@ -58,7 +58,7 @@ namespace Ixleren.App.Utility
 
             Graphics g = Graphics.FromImage(bmp);
 
-            g.FillRectangle(new SolidBrush(Color.White), 0, 0, sideLength,
+            g.FillRectangle(Brushes.White, 0, 0, sideLength,
               sideLength);
 
             // Integer division puts an odd leftover pixel on the right or bottom side, e.g.
@@ -68,6 +68,7 @@ namespace Ixleren.App.Utility
             g.DrawImage(srcImage, new Rectangle(x, y, srcImage.Width,
               srcImage.Height), new Rectangle(0, 0, srcImage.Width,
               srcImage.Height), GraphicsUnit.Pixel);
+            g.Dispose();
 
             // The source must be disposed before saving, because Image.FromFile keeps the file
             // locked and the target may be the same path.
@@ -158,7 +159,7 @@ namespace Ixleren.App.Utility
 
             Graphics g = Graphics.FromImage(bmp);
 
-            g.FillRectangle(new SolidBrush(Color.White), 0, 0, sideLength,
+            g.FillRectangle(Brushes.White, 0, 0, sideLength,
               sideLength);
 
             // Offsets into the source, e.g. 300x200 gives x = 50, y = 0, so columns 50 to 249 are
@@ -168,6 +169,7 @@ namespace Ixleren.App.Utility
             g.DrawImage(srcImage, new Rectangle(0, 0, sideLength, sideLength),
               new Rectangle(x, y, sideLength, sideLength),
               GraphicsUnit.Pixel);
+            g.Dispose();
 
             srcImage.Dispose();
             srcImage = null;
@@ -385,6 +387,7 @@ namespace Ixleren.App.Utility
             // canvas; areas outside the source stay transparent.
             g.DrawImage(srcImage, -1 * x, -1 * y, srcImage.Width,
               srcImage.Height);
+            g.Dispose();
 
             srcImage.Dispose();
             srcImage = null;
@@ -759,6 +762,7 @@ namespace Ixleren.App.Utility
             Bitmap newImage = new Bitmap(width, height);
             Graphics graphics = Graphics.FromImage(newImage);
             graphics.DrawImage(imgSource, 0, 0, width, height);
+            graphics.Dispose();
             return newImage;
         }
 
@@ -844,6 +848,7 @@ namespace Ixleren.App.Utility
             // The source rectangle is read in pixels starting at startX, startY; parts beyond the
             // source stay transparent.
             g.DrawImage(sourceImage, new Rectangle(0, 0, width, height), new Rectangle(startX, startY, width, height), GraphicsUnit.Pixel);
+            g.Dispose();
             return image;
         }
 
@@ -870,8 +875,6 @@ namespace Ixleren.App.Utility
             List<Image> lstImage = new List<Image>();
             foreach (var file in lstFilePath)
             {
-                // The source files stay open and locked because these images are not disposed
-                // here.
                 Image srcImage = Image.FromFile(file);
                 lstImage.Add(srcImage);
             }
@@ -879,6 +882,8 @@ namespace Ixleren.App.Utility
             Image newImage = MergeImage(lstImage, vertical);
 
             newImage.Save(targetFilePath, ImageFormat.Png);
+            newImage.Dispose();
+            lstImage.ForEach(srcImage => srcImage.Dispose());
         }
 
         /// <summary>
@@ -918,6 +923,7 @@ namespace Ixleren.App.Utility
                     g.DrawImage(img, new Point(0, tmpHeight));
                     tmpHeight += img.Height;
                 }
+                g.Dispose();
 
                 return newImage;
             }
@@ -948,6 +954,7 @@ namespace Ixleren.App.Utility
                     g.DrawImage(img, new Point(tmpWidth, 0));
                     tmpWidth += img.Width;
                 }
+                g.Dispose();
 
                 return newImage;
             }

@@ -39,7 +39,8 @@ namespace Ixleren.App.Utility
                 string suffix = LogFileSuffix ?? ConfigurationManager.AppSettings["logFileSuffix"] ?? defaultLoginFileSuffix;
                 if (suffix != null)
                 {
-                    logFilePath = logFilePath.Substring(0, logFilePath.LastIndexOf(".")) + DateTime.Now.ToString(suffix) + logFilePath.Substring(logFilePath.LastIndexOf("."));
+                    string extension = Path.GetExtension(logFilePath);
+                    logFilePath = logFilePath.Substring(0, logFilePath.Length - extension.Length) + DateTime.Now.ToString(suffix) + extension;
                 }
                 //替换路径中的特殊变量
                 if (logFilePath.Contains("{{Startup}}"))
@@ -104,6 +105,9 @@ namespace Ixleren.App.Utility
             {
                 try
                 {
+                    string path = Path.GetDirectoryName(LogFilePath);
+                    if (!Directory.Exists(path))
+                        Directory.CreateDirectory(path);
                     using (System.IO.StreamWriter logWriter = new StreamWriter(LogFilePath, true, Encoding.UTF8))
                     {
                         logWriter.Write(message);

@@ -3,8 +3,8 @@ using Microsoft.Win32;
 namespace Ixleren.App.Utility
 {
     /// <summary>
-    /// Helpers over the registry hive in DefaultKey. Keys opened here are not closed, so their
-    /// handles stay open until the objects are finalized.
+    /// Helpers over the registry hive in DefaultKey. Keys opened here are closed before they
+    /// return.
     /// </summary>
     public static class RegistryHelper
     {
@@ -20,10 +20,11 @@ namespace Ixleren.App.Utility
         }
         public static string GetValue(RegistryKey parentKey, string keyPath, string name)
         {
-            // The key must already exist, because OpenSubKey returns null for a missing path. A
-            // missing value name gives null, not an empty string.
+            // A missing key path or value name gives null, not an empty string.
             RegistryKey theKey = parentKey.OpenSubKey(keyPath, false);
+            if (theKey == null) { return null; }
             string value = theKey.GetValue(name) == null ? null : theKey.GetValue(name).ToString();
+            theKey.Close();
             return value;
         }
         public static void WriteValue(string keyPath, string name, string value)
@@ -39,6 +40,7 @@ namespace Ixleren.App.Utility
             {
                 // Always stored as a string value, whatever the caller meant it to be.
                 theKey.SetValue(name, value);
+                theKey.Close();
             }
         }
         public static void DeleteKey(string keyPath, string name)
@@ -47,11 +49,12 @@ namespace Ixleren.App.Utility
         }
         /// <summary>
         /// Deletes the named subkey and everything below it. If there is no subkey of that name,
-        /// nothing happens.
+        /// or no key at keyPath, nothing happens.
         /// </summary>
         public static void DeleteKey(RegistryKey parentKey, string keyPath, string subKeyName)
         {
             RegistryKey theKey = parentKey.OpenSubKey(keyPath, true);
+            if (theKey == null) { return; }
             var subKeyNames = theKey.GetSubKeyNames();
             foreach (var name in subKeyNames)
             {
@@ -61,6 +64,7 @@ namespace Ixleren.App.Utility
                     break;
                 }
             }
+            theKey.Close();
         }
         public static bool ExistsValue(string keyPath, string valueName) { return ExistsValue(DefaultKey, keyPath, valueName); }
         public static bool ExistsValue(RegistryKey parentKey, string keyPath, string valueName)
@@ -68,6 +72,7 @@ namespace Ixleren.App.Utility
             bool result = false;
 
             RegistryKey theKey = parentKey.OpenSubKey(keyPath, true);
+            if (theKey == null) { return false; }
             var valueNames = theKey.GetValueNames();
             foreach (var name in valueNames)
             {
@@ -78,6 +83,7 @@ namespace Ixleren.App.Utility
                     break;
                 }
             }
+            theKey.Close();
 
             return result;
         }
@@ -104,6 +110,7 @@ namespace Ixleren.App.Utility
                     break;
                 }
             }
+            theKey.Close();
         }
 
 
