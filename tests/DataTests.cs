@@ -68,14 +68,18 @@ public class DataTests
         Assert.Single(CGDBHelper.ExecuteDataTable(rolledBack, "select * from Item where ID = 6").Rows);
         Assert.Equal(3, items.DeleteWithCondition(rolledBack, "ID > 3"));
         Assert.Equal(3, items.GetCount(rolledBack));
+        IDbConnection connection = rolledBack.Connection;
         CGDBHelper.RollbackTransaction(rolledBack);
         Assert.Equal(5, items.GetCount());
+        Assert.Equal(ConnectionState.Closed, connection.State);
 
         IDbTransaction committed = CGDBHelper.BeginTransaction(connectionString);
         Assert.Equal(2, CGDBHelper.ExecuteDataSet(committed, "select * from Category where ParentID is null").Tables[0].Rows.Count);
         Assert.Equal(5, items.Clear(committed));
+        connection = committed.Connection;
         CGDBHelper.CommitTransaction(committed);
         Assert.Equal(0, items.GetCount());
+        Assert.Equal(ConnectionState.Closed, connection.State);
     }
 
     [Fact]

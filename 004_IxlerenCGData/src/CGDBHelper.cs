@@ -367,6 +367,7 @@ namespace Ixleren.CG.Data
             DataSet ds = new DataSet();
             SQLiteDataAdapter adapter = new SQLiteDataAdapter(commandText, ConnectionString);
             adapter.Fill(ds);
+            adapter.Dispose();
             return ds;
         }
 
@@ -438,7 +439,10 @@ namespace Ixleren.CG.Data
         /// <param name="transaction"></param>
         public static void CommitTransaction(IDbTransaction transaction)
         {
+            //关闭 BeginTransaction 打开的连接
+            IDbConnection connection = transaction.Connection;
             transaction.Commit();
+            connection.Close();
         }
 
         /// <summary>
@@ -447,7 +451,9 @@ namespace Ixleren.CG.Data
         /// <param name="transaction"></param>
         public static void RollbackTransaction(IDbTransaction transaction)
         {
+            IDbConnection connection = transaction.Connection;
             transaction.Rollback();
+            connection.Close();
         }
 
         /// <summary>
