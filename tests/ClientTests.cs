@@ -195,6 +195,31 @@ public class ClientTests : IDisposable
         Assert.Contains("没有新证书", output.ToString());
         Assert.Equal(certificate, File.ReadAllBytes(pfx));
         Assert.Equal(server.CertPassword, Setting("CertPassword"));
+
+        // A newer certificate whose password cannot be fetched: the old certificate stays in use.
+        var newServer = new ProductWebServer(ServerPort + 1, 2, documents, "token");
+        newServer.Start();
+        try
+        {
+            string prefix = "http://127.0.0.1:" + ServerPort;
+            File.WriteAllText(Path.Combine(documents, "info.json"), new JObject { { "ssl-version", 2 },
+                { "IIS", new JObject { { "pfx", "http://127.0.0.1:" + (ServerPort + 1) + "/ssl/localhost/IIS.pfx" }, { "pxf_password", prefix + "/files/missing" } } } }.ToString());
+            XDocument config = XDocument.Load(ConfigPath);
+            config.Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "CertInfoUrl").SetAttributeValue("value", prefix + "/files/info.json");
+            config.Save(ConfigPath);
+            using (StartClient())
+            using (PageClient securePage = new PageClient("wss://127.0.0.1:" + WssPort + "/"))
+            {
+                Assert.Equal("2", (string)Response(securePage, new JObject { { "cmd_no", "query_version" } })["version"]);
+            }
+            StopClient();
+        }
+        finally
+        {
+            newServer.Stop();
+        }
+        Assert.Equal(certificate, File.ReadAllBytes(pfx));
+        Assert.Equal("1", Setting("CertVersion"));
     }
 
     [Fact]
@@ -240,7 +265,9 @@ public class ClientTests : IDisposable
             Assert.Equal("access_token 无效", (string)Event(page, "NDTaskUploadError")["error_message"]);
         }
         StopClient();
+        // The refused edit is not recorded as the document's MD5.
         Assert.Contains(edited, File.ReadAllText(Path.Combine(clientDirectory, "CacheFiles.json")));
+        Assert.DoesNotContain(MD5(CacheFiles().Single()), File.ReadAllText(Path.Combine(clientDirectory, "CacheFiles.json")));
     }
 
     [Fact]
@@ -371,6 +398,28 @@ public class ClientTests : IDisposable
     }
 
     [Fact]
+    public void TheCacheIndexTakesDownloadsWhileItIsSearched()
+    {
+        Exception searchError = null;
+        var search = new Thread(() =>
+        {
+            try
+            {
+                for (int i = 0; i < 200; i++) { NDFileManager.Instance.IsFileCached(new NDFile { No = "none" }); }
+            }
+            catch (Exception e) { searchError = e; }
+        });
+        search.Start();
+        for (int i = 0; i < 20000 && search.IsAlive; i++)
+        {
+            NDFileManager.Instance.AddNDFile(new NDFile { No = "downloaded" + i });
+        }
+        search.Join();
+        NDFileManager.Instance.Stop();
+        Assert.Null(searchError);
+    }
+
+    [Fact]
     public void WebSocketManagerStopClosesBothServers()
     {
         HttpHelper.DownloadFile("http://127.0.0.1:" + ServerPort + "/ssl/localhost/IIS.pfx", TELDARELConfig.CertFilePath);
@@ -380,6 +429,22 @@ public class ClientTests : IDisposable
         using (new PageClient("ws://127.0.0.1:38686/"))
         {
         }
+        // Pages connect and close while a task's thread sends its events.
+        Exception sendError = null;
+        bool sending = true;
+        var sender = new Thread(() =>
+        {
+            try { while (sending) { WebSocketManager.Instance.SendMessage("{}"); } }
+            catch (Exception e) { sendError = e; }
+        });
+        sender.Start();
+        for (int i = 0; i < 20 && sendError == null; i++)
+        {
+            new PageClient("ws://127.0.0.1:38686/").Dispose();
+        }
+        sending = false;
+        sender.Join();
+        Assert.Null(sendError);
         WebSocketManager.Instance.Stop();
         foreach (int port in new[] { 38684, 38686 })
         {

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixleren.App.Utility;
 using System;
+using System.IO;
 
 namespace TELDAREL.Client.Model
 {
@@ -67,6 +68,9 @@ namespace TELDAREL.Client.Model
             Tracer.WriteLine("正在获取新证书密码...");
             string certPassword = HttpHelper.Get(url).Trim();
             Tracer.WriteLine("获取新证书密码完成");
+            // 取得密码后才替换证书，获取密码失败时保留原证书和密码
+            File.Copy(TELDARELConfig.CertFilePath + ".new", TELDARELConfig.CertFilePath, true);
+            File.Delete(TELDARELConfig.CertFilePath + ".new");
 
             TELDARELConfig.CertPassword = certPassword;  
             TELDARELConfig.CertVersion = (int)jCertInfo.GetValue("ssl-version");
@@ -80,7 +84,7 @@ namespace TELDAREL.Client.Model
             string url = (string)iisInfo.GetValue("pfx");
 
             Tracer.WriteLine("正在下载新证书...");
-            HttpHelper.DownloadFile(url, TELDARELConfig.CertFilePath);
+            HttpHelper.DownloadFile(url, TELDARELConfig.CertFilePath + ".new");
             Tracer.WriteLine("下载新证书完成");
         }
     }

@@ -4,6 +4,7 @@ using Ixleren.App.Utility;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace TELDAREL.Client.Model
@@ -32,20 +33,25 @@ namespace TELDAREL.Client.Model
                 try
                 {
                     bool isNeedSave = false;
-                    for (int i = this.NDFiles.Count - 1; i >= 0; i--)
+                    // The same lock as the Synchronized methods below, which the download, upload
+                    // and message threads call.
+                    lock (this)
                     {
-                        NDFile theNDFile = this.NDFiles[i];
-                        if (theNDFile.DownloadTime.AddDays(TELDARELConfig.CacheDays) < DateTime.Now)
+                        for (int i = this.NDFiles.Count - 1; i >= 0; i--)
                         {
-                            isNeedSave = true;
-                            try
+                            NDFile theNDFile = this.NDFiles[i];
+                            if (theNDFile.DownloadTime.AddDays(TELDARELConfig.CacheDays) < DateTime.Now)
                             {
-                                NDFiles.RemoveAt(i);
-                                File.Delete(theNDFile.AbsoluteCacheFilePath);
-                            }
-                            catch (Exception ex)
-                            {
-                                Tracer.WriteLine(ex.StackTrace);
+                                isNeedSave = true;
+                                try
+                                {
+                                    NDFiles.RemoveAt(i);
+                                    File.Delete(theNDFile.AbsoluteCacheFilePath);
+                                }
+                                catch (Exception ex)
+                                {
+                                    Tracer.WriteLine(ex.StackTrace);
+                                }
                             }
                         }
                     }
@@ -99,6 +105,7 @@ namespace TELDAREL.Client.Model
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Save()
         {
             string fliesText = JsonConvert.SerializeObject(NDFiles);
@@ -110,6 +117,7 @@ namespace TELDAREL.Client.Model
             AddNDFile(e.NDTask.File);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddNDFile(NDFile file)
         {
             NDFiles.Add(file);
@@ -126,6 +134,7 @@ namespace TELDAREL.Client.Model
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public bool IsFileCached(NDFile newNDFile)
         {
             Tracer.WriteLine($"正在检查文件是否有缓存，新文件:{newNDFile.No}，{newNDFile.Name}，MD5：{newNDFile.MD5}");
@@ -161,6 +170,7 @@ namespace TELDAREL.Client.Model
             return false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public NDFile GetNDFile(string no)
         {
             foreach (NDFile theNDFile in NDFiles)
@@ -173,6 +183,7 @@ namespace TELDAREL.Client.Model
             return null;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Clear()
         {
             bool isRunning = NDTaskManager.Instance.HasRunningTask();

@@ -116,7 +116,7 @@ namespace TELDAREL.Client.Model
                     System.Windows.Forms.Application.DoEvents();
                     responseStream.Write(nbytes, 0, nByteSize);
                     nByteSize = requestStream.Read(nbytes, 0, nbytes.Length);
-                    theNDTask.Process = (float)flowSize / (float)theNDTask.TotalBytes * 100;
+                    theNDTask.Process = theNDTask.TotalBytes > 0 ? (float)flowSize / (float)theNDTask.TotalBytes * 100 : 0;
                     theNDTask.DownloadedBytes = flowSize;
                     i++;
                     if (i % 10 == 0)
@@ -445,7 +445,7 @@ namespace TELDAREL.Client.Model
         private void UploadFile(NDTask theNDTask)
         {
             NDFile theNDFile = theNDTask.File;
-            string uploadUrl = $"{theNDFile.UploadUrl}?company={theNDFile.Company}&operator={theNDFile.Operator}&file_no={theNDFile.No}&access_token={theNDFile.AccessToken}&version={theNDFile.Version}";
+            string uploadUrl = $"{theNDFile.UploadUrl}?company={Uri.EscapeDataString(theNDFile.Company ?? "")}&operator={Uri.EscapeDataString(theNDFile.Operator ?? "")}&file_no={Uri.EscapeDataString(theNDFile.No ?? "")}&access_token={Uri.EscapeDataString(theNDFile.AccessToken ?? "")}&version={Uri.EscapeDataString(theNDFile.Version ?? "")}";
             Tracer.WriteLine("上传地址：" + theNDFile.UploadUrl);
             try
             {
@@ -465,7 +465,6 @@ namespace TELDAREL.Client.Model
                     Thread.Sleep(1);
                     Tracer.WriteLine($"开始上传文件【{theNDFile.Name}】...");
 
-                    theNDFile.MD5 = md5;
                     WebClientPlus wc = new WebClientPlus(1000 * TELDARELConfig.UploadTimeout);
                     wc.Encoding = System.Text.Encoding.UTF8;
                     theNDTask.Status = NDTaskStatus.Uploading;
@@ -486,6 +485,7 @@ namespace TELDAREL.Client.Model
                         theNDTask.Status = NDTaskStatus.Finished;
                         Tracer.WriteLine($"上传文件【{theNDFile.Name}】完成");
                         theNDFile.Version = (string)jObjectResult.GetValue("version");
+                        theNDFile.MD5 = md5;
                         this.OnNDTaskUploaded(theNDTask);
                         NDFileManager.Instance.Save();
                     }
@@ -493,7 +493,7 @@ namespace TELDAREL.Client.Model
                     Tracer.WriteLine("修改操作日志上传信息...");
                     OperationLog operationLog = OperationLogManager.Instance.GetEntity(theNDTask.OperationLogID);
                     operationLog.UploadTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                    operationLog.NewMd5 = theNDFile.MD5;
+                    operationLog.NewMd5 = md5;
                     if (!string.IsNullOrEmpty(theNDTask.ErrorMessage))
                     {
                         operationLog.ErrorMessage = theNDTask.ErrorMessage;

@@ -133,7 +133,7 @@ namespace TELDAREL.Client.Model
             theResponse.Add("code", "error");
             commandNo = (string)jMessage.GetValue("cmd_no");
             theResponse.Add("cmd_no", commandNo);
-            theResponse.Add("file_version", TELDARELConfig.Version);
+            theResponse.Add("file_version", theNDFile.Version);
             theResponse.Add("company", theNDFile.Company);
             theResponse.Add("operator", theNDFile.Operator);
             theResponse.Add("file_no", theNDFile.No);

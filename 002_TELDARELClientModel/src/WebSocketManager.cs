@@ -68,12 +68,12 @@ namespace TELDAREL.Client.Model
             {
                 socket.OnOpen = () =>
                 {
-                    lstSockets.Add(socket);
+                    lock (lstSockets) { lstSockets.Add(socket); }
                     Console.WriteLine("Open!");
                 };
                 socket.OnClose = () =>
                 {
-                    lstSockets.Remove(socket);
+                    lock (lstSockets) { lstSockets.Remove(socket); }
                     Console.WriteLine("Close!");
                 };
                 socket.OnMessage = message =>
@@ -114,7 +114,10 @@ namespace TELDAREL.Client.Model
 
         public void SendMessage(string message)
         {
-            foreach (var socket in lstSockets)
+            // Pages connect and close on the server's threads while a task's thread sends.
+            IWebSocketConnection[] sockets;
+            lock (lstSockets) { sockets = lstSockets.ToArray(); }
+            foreach (var socket in sockets)
             {
                 try
                 {
