@@ -74,8 +74,10 @@ public class ClientTests : IDisposable
 
     string ConfigPath => Path.Combine(clientDirectory, "TELDAREL.Client.exe.config");
 
-    string Setting(string key) => (string)XDocument.Load(ConfigPath).Root.Element("appSettings").Elements("add")
-        .Single(e => (string)e.Attribute("key") == key).Attribute("value");
+    static XElement SettingElement(XDocument config, string key) => config.Root.Element("appSettings").Elements("add")
+        .Single(e => (string)e.Attribute("key") == key);
+
+    string Setting(string key) => (string)SettingElement(XDocument.Load(ConfigPath), key).Attribute("value");
 
     PageClient StartClient(int port = WsPort)
     {
@@ -205,7 +207,7 @@ public class ClientTests : IDisposable
             File.WriteAllText(Path.Combine(documents, "info.json"), new JObject { { "ssl-version", 2 },
                 { "IIS", new JObject { { "pfx", "http://127.0.0.1:" + (ServerPort + 1) + "/ssl/localhost/IIS.pfx" }, { "pxf_password", prefix + "/files/missing" } } } }.ToString());
             XDocument config = XDocument.Load(ConfigPath);
-            config.Root.Element("appSettings").Elements("add").Single(e => (string)e.Attribute("key") == "CertInfoUrl").SetAttributeValue("value", prefix + "/files/info.json");
+            SettingElement(config, "CertInfoUrl").SetAttributeValue("value", prefix + "/files/info.json");
             config.Save(ConfigPath);
             using (StartClient())
             using (PageClient securePage = new PageClient("wss://127.0.0.1:" + WssPort + "/"))
