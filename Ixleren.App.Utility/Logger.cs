@@ -13,7 +13,7 @@ namespace Ixleren.App.Utility
     public class Logger
     {
         private static readonly string defaultLogFilePath = RootPath + "\\Log\\log.txt";
-        private static readonly string defaultLoginFileSuffix = "yyyy-MM-dd";
+        private static readonly string defaultLogFileSuffix = "yyyy-MM-dd";
         public static string LogFileSuffix = null;
         private static bool LogEnabled
         {
@@ -36,7 +36,7 @@ namespace Ixleren.App.Utility
                 string logFilePath = ConfigurationManager.AppSettings["logFilePath"];
                 if (string.IsNullOrEmpty(logFilePath))
                     logFilePath = defaultLogFilePath;
-                string suffix = LogFileSuffix ?? ConfigurationManager.AppSettings["logFileSuffix"] ?? defaultLoginFileSuffix;
+                string suffix = LogFileSuffix ?? ConfigurationManager.AppSettings["logFileSuffix"] ?? defaultLogFileSuffix;
                 if (suffix != null)
                 {
                     string extension = Path.GetExtension(logFilePath);

@@ -51,10 +51,10 @@ namespace Ixleren.CG.Data
         {
             get
             {
-                string bdName = ConfigurationManager.AppSettings["DbFilePath"];
-                if (string.IsNullOrEmpty(bdName)) { bdName = "data.db"; }
-                bdName = Path.Combine(Application.StartupPath, bdName);
-                return bdName;
+                string dbName = ConfigurationManager.AppSettings["DbFilePath"];
+                if (string.IsNullOrEmpty(dbName)) { dbName = "data.db"; }
+                dbName = Path.Combine(Application.StartupPath, dbName);
+                return dbName;
             }
         }
 

@@ -32,9 +32,9 @@ namespace Ixleren.CG.Data
         /// <summary>
         /// 新增格式化的条件
         /// </summary>
-        /// <param name="conditoin"></param>
+        /// <param name="condition"></param>
         /// <param name="args"></param>
-        public void AddFormat(string conditoin, params object[] args)
+        public void AddFormat(string condition, params object[] args)
         {
             //替换特殊字符
             for (int i = 0; i < args.Length; i++) 
@@ -49,9 +49,9 @@ namespace Ixleren.CG.Data
                 }
             }
 
-            if (!string.IsNullOrEmpty(conditoin))
+            if (!string.IsNullOrEmpty(condition))
             {
-                lstCondition.Add(string.Format(conditoin,args));
+                lstCondition.Add(string.Format(condition,args));
             }
         }
 
@@ -847,16 +847,16 @@ namespace Ixleren.CG.Data
         private string GetParentValuesConditionString(string tableName, string keyFieldName, string parentKeyFieldName, string parentValue)
         {
             //父节点值
-            string sbParentValue = string.Format("'{0}'", (parentValue ?? "").Replace("'", "''"));
+            string parentValues = string.Format("'{0}'", (parentValue ?? "").Replace("'", "''"));
             //获取全部记录
             DataTable dtAll = CGDBHelper.GetDataTable(tableName);
             //获取子类树
             string childParentValues = GetChildParentValuesConditionString(dtAll, keyFieldName, parentKeyFieldName, parentValue);
             if (!string.IsNullOrEmpty(childParentValues))
             {
-                sbParentValue = sbParentValue +","+ childParentValues;
+                parentValues = parentValues +","+ childParentValues;
             }
-            return sbParentValue;
+            return parentValues;
         }
         #endregion
 

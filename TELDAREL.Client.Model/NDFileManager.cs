@@ -108,8 +108,8 @@ namespace TELDAREL.Client.Model
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void Save()
         {
-            string fliesText = JsonConvert.SerializeObject(NDFiles);
-            File.WriteAllText(TELDARELConfig.CacheFilesPath, fliesText);
+            string filesText = JsonConvert.SerializeObject(NDFiles);
+            File.WriteAllText(TELDARELConfig.CacheFilesPath, filesText);
         }
 
         private void Instance_DownloadTaskFinished(object sender, NDTaskEventArgs e)

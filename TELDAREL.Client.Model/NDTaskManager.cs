@@ -101,22 +101,22 @@ namespace TELDAREL.Client.Model
                 HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(theNDTask.DownloadUrl);
                 HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse();
                 theNDTask.TotalBytes = httpResponse.ContentLength;
-                Stream requestStream = httpResponse.GetResponseStream();
-                Stream responseStream = new FileStream(filePath, FileMode.Create);
+                Stream responseStream = httpResponse.GetResponseStream();
+                Stream fileStream = new FileStream(filePath, FileMode.Create);
 
                 long flowSize = 0L;
                 byte[] nbytes = new byte[4096];
                 int nByteSize;
                 // 每次读取4K 数据。
-                nByteSize = requestStream.Read(nbytes, 0, nbytes.Length);
+                nByteSize = responseStream.Read(nbytes, 0, nbytes.Length);
                 int i = 0;
                 while (nByteSize > 0)
                 {
                     flowSize = nByteSize + flowSize;
                     System.Windows.Forms.Application.DoEvents();
-                    responseStream.Write(nbytes, 0, nByteSize);
-                    nByteSize = requestStream.Read(nbytes, 0, nbytes.Length);
-                    theNDTask.Process = theNDTask.TotalBytes > 0 ? (float)flowSize / (float)theNDTask.TotalBytes * 100 : 0;
+                    fileStream.Write(nbytes, 0, nByteSize);
+                    nByteSize = responseStream.Read(nbytes, 0, nbytes.Length);
+                    theNDTask.Process = theNDTask.TotalBytes > 0 ? (float)flowSize / theNDTask.TotalBytes * 100 : 0;
                     theNDTask.DownloadedBytes = flowSize;
                     i++;
                     if (i % 10 == 0)
@@ -124,8 +124,8 @@ namespace TELDAREL.Client.Model
                         this.OnNDTaskProcessed(theNDTask);
                     }
                 }
+                fileStream.Close();
                 responseStream.Close();
-                requestStream.Close();
 
                 Tracer.WriteLine($"下载文件【{theNDTask.File.Name}】完成");
                 theNDTask.File.DownloadTime = DateTime.Now;
@@ -326,9 +326,9 @@ namespace TELDAREL.Client.Model
             Tracer.WriteLine($"修改操作日志打开时间完成");
         }
 
-        public void OpenFile(object objParamter)
+        public void OpenFile(object objParameter)
         {
-            NDTask theNDTask = objParamter as NDTask;
+            NDTask theNDTask = objParameter as NDTask;
 
             NDFile theNDFile = theNDTask.File;
 
@@ -338,15 +338,15 @@ namespace TELDAREL.Client.Model
             {
                 try
                 {
-                    string Path = filePath.Substring(0, filePath.LastIndexOf(".")) + "（只读）" + filePath.Substring(filePath.LastIndexOf("."));
-                    if (File.Exists(Path))
+                    string readOnlyFilePath = filePath.Substring(0, filePath.LastIndexOf(".")) + "（只读）" + filePath.Substring(filePath.LastIndexOf("."));
+                    if (File.Exists(readOnlyFilePath))
                     {
-                        File.SetAttributes(Path, FileAttributes.Normal);
-                        File.Delete(Path);
+                        File.SetAttributes(readOnlyFilePath, FileAttributes.Normal);
+                        File.Delete(readOnlyFilePath);
                     }
-                    File.Copy(filePath, Path);
-                    File.SetAttributes(Path, FileAttributes.ReadOnly);
-                    filePath = Path;
+                    File.Copy(filePath, readOnlyFilePath);
+                    File.SetAttributes(readOnlyFilePath, FileAttributes.ReadOnly);
+                    filePath = readOnlyFilePath;
                 }
                 catch (Exception ex)
                 {
@@ -361,8 +361,8 @@ namespace TELDAREL.Client.Model
             try
             {
                 Thread.Sleep(1);
-                bool isTryAgain = FileHelper.IsOccupied(filePath);
-                if (isTryAgain)
+                bool isOccupied = FileHelper.IsOccupied(filePath);
+                if (isOccupied)
                 {
                     theNDTask.Status = NDTaskStatus.Finished;
                     theNDTask.ErrorMessage = "文件正在被其它程序使用！";
@@ -414,11 +414,11 @@ namespace TELDAREL.Client.Model
                     Tracer.WriteLine($"编辑文件【{theNDTask.File.Name}】的启动进程已结束");
                 }
 
-                bool isOccupied = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
-                while (!isOccupied)
+                bool isReleased = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
+                while (!isReleased)
                 {
                     Thread.Sleep(1000);
-                    isOccupied = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
+                    isReleased = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
                 }
 
                 Tracer.WriteLine($"文件【{theNDTask.File.Name}】已关闭");
@@ -454,11 +454,11 @@ namespace TELDAREL.Client.Model
                 md5 = md5.ToLower();
                 Tracer.WriteLine($"正在获取文件MD5值完成，原MD5：{theNDFile.MD5}，新MD5：{md5}。");
 
-                bool isOccupied = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
-                while (!isOccupied)
+                bool isReleased = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
+                while (!isReleased)
                 {
                     Thread.Sleep(1000);
-                    isOccupied = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
+                    isReleased = !FileHelper.IsOccupied(theNDTask.File.AbsoluteCacheFilePath);
                 }
                 if (theNDFile.MD5 == null || md5 != theNDFile.MD5)
                 {
