@@ -85,8 +85,7 @@ namespace TELDAREL.Client.Model
             {
                 string errorMessage = "文件正在编辑，不能重复打开！";
                 OperationLogManager.Instance.AddErrorOperationLog(theNDTask, errorMessage);
-                JObject errorResponse = GetErrorResponse(jMessage, theNDTask, errorMessage);
-                return errorResponse;
+                return GetErrorResponse(jMessage, theNDTask, errorMessage);
             }
             //检查文件是否正在下载中
             bool isDownLoading = NDTaskManager.Instance.IsDownloading(fileNo);
@@ -94,8 +93,7 @@ namespace TELDAREL.Client.Model
             {
                 string errorMessage = "文件正在下载！";
                 OperationLogManager.Instance.AddErrorOperationLog(theNDTask, errorMessage);
-                JObject errorResponse = GetErrorResponse(jMessage, theNDTask, errorMessage);
-                return errorResponse;
+                return GetErrorResponse(jMessage, theNDTask, errorMessage);
             }
             //检查文件是否正在上传中
             bool isUploading = NDTaskManager.Instance.IsUploading(fileNo);
@@ -103,8 +101,7 @@ namespace TELDAREL.Client.Model
             {
                 string errorMessage = "文件正在在上传！";
                 OperationLogManager.Instance.AddErrorOperationLog(theNDTask, errorMessage);
-                JObject errorResponse = GetErrorResponse(jMessage, theNDTask, errorMessage);
-                return errorResponse;
+                return GetErrorResponse(jMessage, theNDTask, errorMessage);
             }
             // This is reached only when no edit, download or upload is under way for this file
             // number.

@@ -30,8 +30,7 @@ namespace TELDAREL.Client.Model
                 // An absolute path in the setting wins over StartupPath, because Path.Combine
                 // returns the second argument when it is rooted.
                 var pathSetting = ConfigurationHelper.GetSetting("CertFilePath", "Cert/localhost.scanhost.example_ssl.pfx");
-                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
-                return path;
+                return System.IO.Path.Combine(Application.StartupPath, pathSetting);
             }
         }
 
@@ -85,8 +84,7 @@ namespace TELDAREL.Client.Model
             get
             {
                 //扫描服务端口
-                var port = ConfigurationHelper.GetIntSetting("WebSocketServerPort", 38580);
-                return port;
+                return ConfigurationHelper.GetIntSetting("WebSocketServerPort", 38580);
             }
         }
 
@@ -98,8 +96,7 @@ namespace TELDAREL.Client.Model
             get
             {
                 //扫描服务端口
-                var port = ConfigurationHelper.GetIntSetting("BackupWebSocketServerPort", 38581);
-                return port;
+                return ConfigurationHelper.GetIntSetting("BackupWebSocketServerPort", 38581);
             }
         }
 
@@ -111,8 +108,7 @@ namespace TELDAREL.Client.Model
             get
             {
                 //扫描服务端口
-                var port = ConfigurationHelper.GetIntSetting("WebSocketServerPortWS", 38582);
-                return port;
+                return ConfigurationHelper.GetIntSetting("WebSocketServerPortWS", 38582);
             }
         }
 
@@ -124,8 +120,7 @@ namespace TELDAREL.Client.Model
             get
             {
                 //扫描服务端口
-                var port = ConfigurationHelper.GetIntSetting("BackupWebSocketServerPortWS", 38583);
-                return port;
+                return ConfigurationHelper.GetIntSetting("BackupWebSocketServerPortWS", 38583);
             }
         }
 
@@ -133,8 +128,7 @@ namespace TELDAREL.Client.Model
         {
             get
             {
-                var version = ConfigurationHelper.GetSetting("Version", "2");
-                return version;
+                return ConfigurationHelper.GetSetting("Version", "2");
             }
         }
 
@@ -190,8 +184,7 @@ namespace TELDAREL.Client.Model
             {
                 // Resolved against StartupPath on every access, never cached.
                 var pathSetting = ConfigurationHelper.GetSetting("CacheFilesPath", "CacheFiles.json");
-                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
-                return path;
+                return System.IO.Path.Combine(Application.StartupPath, pathSetting);
             }
         }
 
@@ -202,8 +195,7 @@ namespace TELDAREL.Client.Model
         {
             get
             {
-                var path = ConfigurationHelper.GetSetting("CertInfoUrl", "https://resource.scanhost.example/ssl/localhost/info.jsp");
-                return path;
+                return ConfigurationHelper.GetSetting("CertInfoUrl", "https://resource.scanhost.example/ssl/localhost/info.jsp");
             }
         }
 
@@ -251,8 +243,7 @@ namespace TELDAREL.Client.Model
             get
             {
                 var pathSetting = ConfigurationHelper.GetSetting("LoadingGifFilePath", "Images/loading.gif");
-                var path = System.IO.Path.Combine(Application.StartupPath, pathSetting);
-                return path;
+                return System.IO.Path.Combine(Application.StartupPath, pathSetting);
             }
         }
 
