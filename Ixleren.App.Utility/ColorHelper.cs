@@ -11,8 +11,7 @@ namespace Ixleren.App.Utility
         {
             // Alpha is dropped: red 255, green 0, blue 128 give "#FF0080", and converting back
             // yields an opaque colour.
-            string htmlColor = string.Format("#{0:X2}{1:X2}{2:X2}", color.R, color.G, color.B);
-            return htmlColor;
+            return string.Format("#{0:X2}{1:X2}{2:X2}", color.R, color.G, color.B);
         }
 
         /// <summary>
@@ -20,8 +19,7 @@ namespace Ixleren.App.Utility
         /// </summary>
         public static Color FromHtmlColor(string htmlColor)
         {
-            Color color = ColorTranslator.FromHtml(htmlColor);
-            return color;
+            return ColorTranslator.FromHtml(htmlColor);
         }
     }
 }

@@ -46,8 +46,7 @@ namespace Ixleren.App.Utility
             {
                 ret.Append(string.Format("{0:X2}", cipherTextByte[i]));
             }
-            string encrpyText = ret.ToString();
-            return encrpyText;
+            return ret.ToString();
         }
 
         /// <summary>
@@ -74,8 +73,7 @@ namespace Ixleren.App.Utility
             byte[] plainTextByte = memoryStream.ToArray();
             memoryStream.Close();
             cryptoStream.Close();
-            string decryptText = Encoding.Unicode.GetString(plainTextByte);
-            return decryptText;
+            return Encoding.Unicode.GetString(plainTextByte);
         }
     }
 

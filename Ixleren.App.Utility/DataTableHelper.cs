@@ -76,9 +76,7 @@ namespace Ixleren.App.Utility
 				
 			}
 
-			string result = sb.ToString();
-
-			return result;
+			return sb.ToString();
 		}
 		#endregion
 		#region public static void RemoveColumns(DataTable dt, List<string> columnsToRemove)
@@ -136,8 +134,7 @@ namespace Ixleren.App.Utility
 				// long throws.
 				if (row[columnName] != DBNull.Value)
 				{
-					T tmp = (T)row[columnName];
-					list.Add(tmp);
+					list.Add((T)row[columnName]);
 				}
 			}
 
@@ -199,8 +196,7 @@ namespace Ixleren.App.Utility
 				{
 					// Convert.ToInt32 accepts any convertible type, unlike the exact cast in
 					// ToList.
-					int tmp = Convert.ToInt32(row[columnName]);
-					list.Add(tmp);
+					list.Add(Convert.ToInt32(row[columnName]));
 				}
 			}
 

@@ -232,8 +232,7 @@ namespace Ixleren.App.Utility
         public static int GetCurrentSeconds()
         {
             TimeSpan ts = DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1);
-            int unicode = Convert.ToInt32(ts.TotalSeconds);
-            return unicode;
+            return Convert.ToInt32(ts.TotalSeconds);
         }
 
         public static List<WeekInfo> GetWeekInfoList(DateTime dtStart,DateTime dtEnd)

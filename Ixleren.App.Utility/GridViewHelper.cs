@@ -287,8 +287,7 @@ namespace Ixleren.App.Utility
             int intSum = 0;
             foreach (GridViewRow item in gridView.Rows)
             {
-                int i = System.Convert.ToInt32(item.Cells[columnIndex].Text);
-                intSum += i;
+                intSum += System.Convert.ToInt32(item.Cells[columnIndex].Text);
             }
 
             return intSum;
@@ -301,8 +300,7 @@ namespace Ixleren.App.Utility
                 // Cells whose text is not a decimal are skipped instead of stopping the sum.
                 try
                 {
-                    decimal i = System.Convert.ToDecimal(item.Cells[columnIndex].Text);
-                    decSum += i;
+                    decSum += System.Convert.ToDecimal(item.Cells[columnIndex].Text);
                 }
                 catch (Exception)
                 {

@@ -64,7 +64,7 @@ namespace Ixleren.App.Utility
             theHtmlTable.Rows.Add(theHtmlTableRow);
             for (int i = 0; i < tdCount; i++)
             {
-                HtmlTableCell theHtmlTableCell = AddCell(theHtmlTableRow);
+                AddCell(theHtmlTableRow);
             }
             return theHtmlTableRow;
         }

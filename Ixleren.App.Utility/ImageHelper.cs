@@ -757,8 +757,8 @@ namespace Ixleren.App.Utility
         {
             // Sizes are rounded; a scale that rounds a side to 0 makes the Bitmap constructor
             // throw.
-            int width = Convert.ToInt32((double)imgSource.Width * scale);
-            int height = Convert.ToInt32((double)imgSource.Height * scale);
+            int width = Convert.ToInt32(imgSource.Width * scale);
+            int height = Convert.ToInt32(imgSource.Height * scale);
             Bitmap newImage = new Bitmap(width, height);
             Graphics graphics = Graphics.FromImage(newImage);
             graphics.DrawImage(imgSource, 0, 0, width, height);

@@ -22,8 +22,7 @@ namespace Ixleren.App.Utility
                 string logEnabled = ConfigurationManager.AppSettings["logEnabled"];
                 if (string.IsNullOrEmpty(logEnabled))
                     return true;
-                bool enabled = Convert.ToBoolean(logEnabled);
-                return enabled;
+                return Convert.ToBoolean(logEnabled);
             }
         }
         /// <summary>

@@ -66,8 +66,7 @@ namespace Ixleren.App.Utility
 
             Type type = assembly.GetType(typeName);
             if (type == null) return null;
-            object instance = type.InvokeMember(instancePropertyName, BindingFlags.GetProperty, null, null, null);
-            return instance;
+            return type.InvokeMember(instancePropertyName, BindingFlags.GetProperty, null, null, null);
         }
 
         /// <summary>
@@ -91,16 +90,13 @@ namespace Ixleren.App.Utility
             if (string.IsNullOrEmpty(assemblyName) || string.IsNullOrEmpty(typeName)) return null;
             Assembly assembly = Assembly.Load(assemblyName);
             if (assembly == null) return null;
-            Type type = assembly.GetType(typeName);
-
-            return type;
+            return assembly.GetType(typeName);
         }
 
         public static string GetTypeName(string type)
         {
             string[] array = type.Split(new char[] { ',' });
-            string typeName = array[0].Trim();
-            return typeName;
+            return array[0].Trim();
         }
 
         public static string GetAssemblyName(string type)
@@ -108,14 +104,12 @@ namespace Ixleren.App.Utility
             string[] array = type.Split(new char[] { ',' });
             if (array.Length >= 2)
             {
-                string assemName = array[1].Trim();
-                return assemName;
+                return array[1].Trim();
             }
             else if (array.Length >= 1)
             {
                 string s = array[0].Trim();
-                string assemName = s.Substring(0, s.LastIndexOf("."));
-                return assemName;
+                return s.Substring(0, s.LastIndexOf("."));
             }
             return null;
 
