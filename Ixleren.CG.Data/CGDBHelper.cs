@@ -53,8 +53,7 @@ namespace Ixleren.CG.Data
             {
                 string dbName = ConfigurationManager.AppSettings["DbFilePath"];
                 if (string.IsNullOrEmpty(dbName)) { dbName = "data.db"; }
-                dbName = Path.Combine(Application.StartupPath, dbName);
-                return dbName;
+                return Path.Combine(Application.StartupPath, dbName);
             }
         }
 
@@ -201,8 +200,7 @@ namespace Ixleren.CG.Data
             {
                 SQLiteCommand cmd = new SQLiteCommand(commandText, cn);
                 cn.Open();
-                object obj = cmd.ExecuteScalar();
-                return obj;
+                return cmd.ExecuteScalar();
             }
         }
 
@@ -429,8 +427,7 @@ namespace Ixleren.CG.Data
         {
             SQLiteConnection cn = new SQLiteConnection(connectionString);
             cn.Open();
-            SQLiteTransaction transaction = cn.BeginTransaction();
-            return transaction;
+            return cn.BeginTransaction();
         }
 
         /// <summary>
@@ -471,8 +468,7 @@ namespace Ixleren.CG.Data
             if (objValue is String)
             {
                 string v = Convert.ToString(objValue);
-                string result = string.IsNullOrEmpty(v) ? "" : v.Replace("'", "''");
-                return result;
+                return string.IsNullOrEmpty(v) ? "" : v.Replace("'", "''");
             }
 
             return objValue.ToString();

@@ -62,8 +62,7 @@ namespace Ixleren.CG.Data
             get
             {
                 string encodedValue = CGConfigurationHelper.GetSetting("databasePassword", "c2E=");
-                string value = CGBase64Encoder.Decode(encodedValue);
-                return value;
+                return CGBase64Encoder.Decode(encodedValue);
             }
         }
 
@@ -107,7 +106,7 @@ namespace Ixleren.CG.Data
         /// <returns>数据表</returns>
         public virtual DataTable GetDataTable()
         {
-            return GetDataTable((IDbTransaction)null, null, null, null, null);
+            return GetDataTable(null, null, null, null, null);
         }
 
         /// <summary>
@@ -116,7 +115,7 @@ namespace Ixleren.CG.Data
         /// <returns>数据表</returns>
         public virtual DataTable GetDataTable(int? pageSize, int? pageIndex)
         {
-            return GetDataTable((IDbTransaction)null, null, null, pageSize, pageIndex);
+            return GetDataTable(null, null, null, pageSize, pageIndex);
         }
 
         /// <summary>
@@ -125,7 +124,7 @@ namespace Ixleren.CG.Data
         /// <returns>数据表</returns>
         public virtual DataTable GetDataTable(string condition)
         {
-            return GetDataTable((IDbTransaction)null, condition, null, null, null);
+            return GetDataTable(null, condition, null, null, null);
         }
 
         /// <summary>
@@ -136,7 +135,7 @@ namespace Ixleren.CG.Data
         /// <returns></returns>
         public virtual DataTable GetDataTable(string condition, string orderBy)
         {
-            return GetDataTable((IDbTransaction)null, condition, orderBy, null, null);
+            return GetDataTable(null, condition, orderBy, null, null);
         }
 
         /// <summary>
@@ -349,15 +348,13 @@ namespace Ixleren.CG.Data
         public int GetCount()
         {
             string commandText = string.Format("select count(*) from [{0}]", DataName);
-            int count = Convert.ToInt32(ExecuteScalar(commandText));
-            return count;
+            return Convert.ToInt32(ExecuteScalar(commandText));
         }
 
         public int GetCount(IDbTransaction transaction)
         {
             string commandText = string.Format("select count(*) from [{0}]", DataName);
-            int count = Convert.ToInt32(ExecuteScalar(transaction, commandText));
-            return count;
+            return Convert.ToInt32(ExecuteScalar(transaction, commandText));
         }
 
         public int GetCount(string condition)
@@ -369,8 +366,7 @@ namespace Ixleren.CG.Data
                 commandText += " where " + condition;
             }
 
-            int count = Convert.ToInt32(ExecuteScalar(commandText));
-            return count;
+            return Convert.ToInt32(ExecuteScalar(commandText));
         }
 
         public int GetCount(IDbTransaction transaction, string condition)
@@ -382,8 +378,7 @@ namespace Ixleren.CG.Data
                 commandText += " where " + condition;
             }
 
-            int count = Convert.ToInt32(ExecuteScalar(transaction, commandText));
-            return count;
+            return Convert.ToInt32(ExecuteScalar(transaction, commandText));
         }
 
         #endregion

@@ -738,8 +738,7 @@ namespace Ixleren.CG.Data
             }
 
             string values = sbValue.ToString();
-            string condition = string.Format("ifnull({0},'{1}') in ({2})", fieldName, nullValue, values);
-            return condition;
+            return string.Format("ifnull({0},'{1}') in ({2})", fieldName, nullValue, values);
         }
 
         /// <summary>
