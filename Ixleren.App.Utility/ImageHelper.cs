@@ -431,7 +431,7 @@ namespace Ixleren.App.Utility
                 for (int j = 0; j < image.Height; j++)
                 {
                     Color color = image.GetPixel(i, j);
-                    int gray = (color.R * 19595 + color.G * 38469 + color.B * 7472) >> 16;//灰度变换公式
+                    int gray = GetGrayValue(color);
 
                     image.SetPixel(i, j, Color.FromArgb(gray, gray, gray));
                 }
@@ -452,7 +452,7 @@ namespace Ixleren.App.Utility
                 for (int j = 0; j < image.Height; j++)
                 {
                     Color color = image.GetPixel(i, j);
-                    int gray = (color.R * 19595 + color.G * 38469 + color.B * 7472) >> 16;//灰度变换公式
+                    int gray = GetGrayValue(color);
                     // Pixels with gray below threshold become black and the rest white, so a
                     // threshold of 0 makes every pixel white.
                     if (gray < threshold)//阈值
