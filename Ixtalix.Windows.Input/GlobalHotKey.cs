@@ -187,12 +187,6 @@ namespace Ixtalix.Windows.Input
                 hotKey = hotKey | Keys.Alt;
             }
 
-            //Check for the alt key
-            if (keyboard.AltKeyDown)
-            {
-                hotKey = hotKey | Keys.Alt;
-            }
-
             //Check for the SHIFT key
             if (keyboard.ShiftKeyDown)
             {
@@ -273,7 +267,7 @@ namespace Ixtalix.Windows.Input
         public void StopWatch()
         {
             mouseHook.Unhook();
-            keyboardHook.Unhook(); ;
+            keyboardHook.Unhook();
         }
 
     }
